@@ -30,7 +30,7 @@ namespace Dallanix
         /// Builds a profile, filling in missing settings or a missing remark with defaults.
         /// Subscriptions are fetched from Lambda only when the caller passes null.
         /// </summary>
-        public virtual CompanyProfile ToRedisCompany(Company _company, List<ProductSubscription> productSubscription)
+        public virtual CompanyProfile ToRedisCompany(Company _company, List<ProductSubscription> productSubscription = null)
         {
             CompanyGlobalSetting companyGlobalSetting = _settingMongoDataHandler.FindSettings(_company.Id);
             if (companyGlobalSetting == null)

@@ -14,8 +14,8 @@ using System.Linq;
 using System.Security.Claims;
 using Microsoft.Owin.Security;
 using Microsoft.AspNet.Identity;
-using Dallanix.Services.Contract;
-using static CompanyService;
+using static Dallanix.CompanyService;
+using CompanySubscription = Dallanix.Data.CompanySubscription;
 using Logger = Microsoft.Practices.EnterpriseLibrary.Logging.Logger;
 
 namespace Dallanix

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Dallanix.Data.MongoDocumentModels;
 using Dallanix.Data.Models;
 using Dallanix.Subscription;
+using CompanySubscription = Dallanix.Data.CompanySubscription;
 
 namespace Dallanix
 {

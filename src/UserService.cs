@@ -301,7 +301,7 @@ namespace Dallanix
         /// Recomputes isExpired against today, since a cached profile keeps the flag from the time
         /// it was built.
         /// </summary>
-        public static UserProfile SetIsExpired(UserProfile userProfile)
+        public static UserProfile SetIsExpired(this UserProfile userProfile)
         {
             foreach (var item in userProfile.CompanyList)
             {
@@ -377,7 +377,7 @@ namespace Dallanix
         /// Maps a module group to the permission names that need that module; a group not listed
         /// gets an empty list, meaning no permission is tied to it.
         /// </summary>
-        public static List<string> GetModulePermission(DallaNixModules permissionGroup)
+        public static List<string> GetModulePermission(this DallaNixModules permissionGroup)
         {
             // The map is built anew on each call, so callers may change the returned list freely.
             var resModuleId = new Dictionary<DallaNixModules, List<string>>()
@@ -484,7 +484,7 @@ namespace Dallanix
         /// <summary>
         /// Holds only the payroll groups, matching the payroll entries of GetModulePermission.
         /// </summary>
-        public static List<string> GetModulePermissionPayroll(DallaNixModules permissionGroup)
+        public static List<string> GetModulePermissionPayroll(this DallaNixModules permissionGroup)
         {
             var resModuleId = new Dictionary<DallaNixModules, List<string>>()
             {
@@ -507,7 +507,7 @@ namespace Dallanix
             return resModuleId.ContainsKey(permissionGroup) ? resModuleId[permissionGroup] : new List<string>();
         }
 
-        public static List<string> GetModulePermissionAutoKey(DallaNixModules permissionGroup)
+        public static List<string> GetModulePermissionAutoKey(this DallaNixModules permissionGroup)
         {
             var resModuleId = new Dictionary<DallaNixModules, List<string>>()
             {
@@ -520,7 +520,7 @@ namespace Dallanix
             return resModuleId.ContainsKey(permissionGroup) ? resModuleId[permissionGroup] : new List<string>();
         }
 
-        public static List<string> GetModulePermissionConnect(DallaNixModules permissionGroup)
+        public static List<string> GetModulePermissionConnect(this DallaNixModules permissionGroup)
         {
             var resModuleId = new Dictionary<DallaNixModules, List<string>>()
             {

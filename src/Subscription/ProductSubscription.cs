@@ -31,7 +31,7 @@ namespace Dallanix.Subscription
         public virtual int Type { get; set; }
 
         public virtual Plan Plan { get; set; }
-        public virtual UpgradePackage UpgradePackage { get; set; }
+        public virtual Dallanix.UpgradePackage UpgradePackage { get; set; }
     }
 
     /// <summary>

@@ -79,7 +79,7 @@ namespace Dallanix.Subscription
     /// <summary>
     /// Package settings: price, length in days, user cap, storage and included modules.
     /// </summary>
-    public class Configuration
+    public class PackageConfiguration
     {
         public virtual string Name { get; set; }
         public virtual decimal Price { get; set; }
@@ -89,5 +89,8 @@ namespace Dallanix.Subscription
         public virtual List<DallaNixModules> Modules { get; set; }
         public virtual bool IsPackagePromotion { get; set; }
         public virtual int Storage { get; set; }
+        public virtual bool IsAllowAdvancePremiumFeature { get; set; }
+        public virtual bool IsAllowPremiumFeature { get; set; }
+        public virtual bool IsFreeTrialExpired { get; set; }
     }
 }
