@@ -21,7 +21,7 @@ as_postgres() { runuser -u postgres -- psql -qtA -c "$1"; }
 
 # Redis: a primary and its replica, kept in memory only.
 redis-cli -p 6379 ping >/dev/null 2>&1 ||
-    redis-server --port 6379 --save '' --appendonly no --dir /tmp --daemonize yes --logfile /tmp/redis-6379.log
+    redis-server --port 6379 --repl-diskless-sync-delay 0 --save '' --appendonly no --dir /tmp --daemonize yes --logfile /tmp/redis-6379.log
 redis-cli -p 6380 ping >/dev/null 2>&1 ||
     redis-server --port 6380 --replicaof 127.0.0.1 6379 --save '' --appendonly no --dir /tmp --daemonize yes --logfile /tmp/redis-6380.log
 
