@@ -34,8 +34,7 @@ namespace Dallanix.Data.Handlers
             modelBuilder.Entity<Company>().HasOne(c => c.CompanyPreferences).WithOne().HasForeignKey<CompanyPreferences>(p => p.Id);
             modelBuilder.Entity<Company>().HasOne(c => c.PayrollPreferences).WithOne().HasForeignKey<PayrollPreferences>(p => p.Id);
             modelBuilder.Entity<User>().HasOne(u => u.UserPreferences).WithOne().HasForeignKey<UserPreferences>(p => p.Id);
-            modelBuilder.Entity<CompanySubscription>();
-            modelBuilder.Entity<PackageList>();
+            modelBuilder.Entity<CompanySubscription>().HasOne(s => s.PackageList).WithMany().HasForeignKey(s => s.PackageId);
             modelBuilder.Entity<CompanyUser>();
             modelBuilder.Entity<Role>();
             modelBuilder.Entity<CompanyUserPermission>();
