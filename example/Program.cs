@@ -36,10 +36,14 @@ static class Program
             }
             Console.WriteLine($"Company: {profile.Company.Id} {profile.Company.NameLocal} ({(profile.Company.IsAdvance ? "Advance" : "classic")})");
             Console.WriteLine($"Role: {profile.Role?.Name}, owner: {profile.isOwner}");
-            foreach (var app in new[] { ApplicationId.Advance, ApplicationId.Payroll, ApplicationId.AutoKey, ApplicationId.Connect })
+            var applications = new Dictionary<string, ApplicationId>
+            {
+                { "Advance", ApplicationId.Advance }, { "Payroll", ApplicationId.Payroll }, { "AutoKey", ApplicationId.AutoKey }, { "Connect", ApplicationId.Connect }
+            };
+            foreach (var (name, app) in applications)
             {
                 var subscription = profile.GetSubscription(app);
-                Console.WriteLine($"{app}: expired {profile.IsExpired(app)}, package {subscription?.PackageList?.PackageName} until {subscription?.ExpirationDate:yyyy-MM-dd}, max users {profile.GetMaxUser(app)}");
+                Console.WriteLine($"{name}: expired {profile.IsExpired(app)}, package {subscription?.PackageList?.PackageName} until {subscription?.ExpirationDate:yyyy-MM-dd}, max users {profile.GetMaxUser(app)}");
             }
             Console.WriteLine($"Migration: {profile.GetIsMigration()}, host: {profile.AbsoluteHostUrl}");
             Console.WriteLine("Permissions: " + string.Join(", ", profile.GetPermissions().Where(p => p.Value).Select(p => p.Key)));

@@ -116,7 +116,7 @@ namespace Backend.Tests
             var company = Stores.Company(false, Stores.Subscription(0, DateTime.Today.AddDays(-1)));
             var user = new User { Id = Stores.NewId(), IsActive = 1, UserName = "clerk", SecurityStamp = "" };
             Stores.Save(new CompanyUser { Id = Stores.NewId(), User = user, Company = company, Role = role, IsActive = true, Status = CompanyUserStatus.Active },
-                new CompanyUserPermission { Id = Stores.NewId(), UserId = user.Id, CompanyId = company.Id, ApplicationId = ApplicationId.Advance, Permission = "0" + "1" });
+                new CompanyUserPermission { Id = Stores.NewId(), UserId = user.Id, CompanyId = company.Id, ApplicationId = ApplicationId.Advance, Permission = "01" });
 
             var profile = Request(user.Id.ToString(), company.Id.ToString());
 

@@ -23,10 +23,8 @@ namespace Backend.Tests
         static Stores()
         {
             Environment.SetEnvironmentVariable("LAMBDA_STANDIN_DIR", LambdaDirectory);
-            using (var db = Db())
-            {
-                db.Database.EnsureCreated();
-            }
+            // The start creates the schema, once.
+            new RequestStart();
         }
 
         public static long NewId()
