@@ -52,10 +52,8 @@ namespace Dallanix.Data.Handlers
                     return PathOf(lambda.Body);
                 case MethodCallExpression select:
                     return PathOf(select.Arguments[0]) + "." + PathOf(select.Arguments[1]);
-                case MemberExpression member when member.Expression is MemberExpression || member.Expression is MethodCallExpression:
-                    return PathOf(member.Expression) + "." + member.Member.Name;
                 case MemberExpression member:
-                    return member.Member.Name;
+                    return member.Expression is ParameterExpression ? member.Member.Name : PathOf(member.Expression) + "." + member.Member.Name;
                 default:
                     throw new NotSupportedException("Include path " + expression);
             }
