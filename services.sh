@@ -11,8 +11,11 @@ if ! command -v redis-server >/dev/null; then
 fi
 
 # PostgreSQL: the cluster that comes with the machine image.
-cluster=$(pg_lsclusters --no-header | awk 'NR==1 {print $1" "$2}')
-pg_ctlcluster $cluster status >/dev/null 2>&1 || pg_ctlcluster $cluster start
+# The machine may be starting it already, so wait until it answers.
+read -r version cluster port < <(pg_lsclusters --no-header | awk 'NR==1 {print $1, $2, $3}')
+pg_ctlcluster "$version" "$cluster" status >/dev/null 2>&1 || pg_ctlcluster "$version" "$cluster" start
+for _ in $(seq 120); do pg_isready -q -p "$port" && break; sleep 0.5; done
+pg_isready -p "$port" || { tail -n 20 "/var/log/postgresql/postgresql-$version-$cluster.log"; exit 1; }
 as_postgres() { runuser -u postgres -- psql -qtA -c "$1"; }
 [ "$(as_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'backend'")" = 1 ] ||
     as_postgres "CREATE ROLE backend LOGIN PASSWORD 'backend'"
