@@ -275,7 +275,7 @@ namespace Dallanix
                     else
                     {
                         // Only a company-user row that is active and has Active status counts. A
-                        // user removed from the company is not found here.
+                        // user removed from the company is not found here, and is rejected.
                         companyUserCurrent = _companyUserHandler.Find(c => c.UserId == userId && c.CompanyId == currentCompanyId && c.IsActive && c.Status == CompanyUserStatus.Active,
                                                                    c => c.User, c => c.Company, c => c.Company.CompanyPreferences, c => c.Company.PayrollPreferences, c => c.User.UserPreferences, c => c.Role);
                         if (companyUserCurrent != null)
@@ -286,6 +286,10 @@ namespace Dallanix
                             ProductSubscription = cp.ProductSubscription;
                             CompanyExtends = cp.CompanyExtends;
                             CompanyConnect = new Connect();
+                        }
+                        else
+                        {
+                            throw new Exception("CurrentProfile No company");
                         }
                     }
 

@@ -252,5 +252,16 @@ namespace Backend.Tests
             Assert.Equal("CurrentProfile No company", error.Message);
             Assert.False(RedisService.Connect().KeyExists("User:" + userId + ":profile"));
         }
+
+        [Fact]
+        public void AUserOutsideAnUncachedCompanyIsRejected()
+        {
+            var company = Stores.Company(true);
+            Stores.Save(company);
+
+            var error = Assert.Throws<Exception>(() => Request(Stores.NewId().ToString(), company.Id.ToString()));
+
+            Assert.Equal("CurrentProfile No company", error.Message);
+        }
     }
 }
