@@ -277,14 +277,15 @@ namespace Dallanix
             {
                 foreach (var companyUser in _companyUsers)
                 {
-                    // The result reflects only the last key deleted, and a throw stops the loop,
-                    // leaving later members' profiles in place.
+                    // The result reflects only the last key deleted. A throw stops the loop,
+                    // leaving later members' profiles in place, and the result is false.
                     _isSucceed = RedisService.Connect().KeyDelete("User:" + companyUser.UserId + ":profile");
                 }
             }
             catch (Exception ex)
             {
                 Logger.Write(ex);
+                _isSucceed = false;
             }
             return _isSucceed;
         }
@@ -316,9 +317,9 @@ namespace Dallanix
         /// </summary>
         public static string MergePermission(this string permissionAdvance, string rolePermissionAdvance)
         {
-            // Example: "110" merged with role "10011" gives "110" + "11" = "11011". A longer own
-            // string makes the length difference negative and Substring throws.
-            if (!string.IsNullOrWhiteSpace(rolePermissionAdvance))
+            // Example: "110" merged with role "10011" gives "110" + "11" = "11011". An own string
+            // at least as long as the role string is kept as it is.
+            if (!string.IsNullOrWhiteSpace(rolePermissionAdvance) && rolePermissionAdvance.Length > permissionAdvance.Length)
             {
                 // Get permission length
                 var diffLengthModuleIds = rolePermissionAdvance.Length - permissionAdvance.Length;

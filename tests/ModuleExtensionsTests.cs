@@ -14,7 +14,7 @@ namespace Backend.Tests
         {
             Assert.Equal("11011", "110".MergePermission("10011"));
             Assert.Equal("110", "110".MergePermission(""));
-            Assert.Throws<ArgumentOutOfRangeException>(() => "110011".MergePermission("10"));
+            Assert.Equal("110011", "110011".MergePermission("10"));
         }
 
         [Fact]
