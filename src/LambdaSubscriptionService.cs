@@ -22,7 +22,7 @@ namespace Dallanix
         {
             string awsAccessKeyId = ConfigurationManager.GetAppSetting("AwsAccessKeyId");
             string awsSecretAccessKey = ConfigurationManager.GetAppSetting("AwsSecretAccessKey");
-            AmazonLambdaClient client = new AmazonLambdaClient(awsAccessKeyId, awsSecretAccessKey, RegionEndpoint.APSoutheast1);
+            using AmazonLambdaClient client = new AmazonLambdaClient(awsAccessKeyId, awsSecretAccessKey, RegionEndpoint.APSoutheast1);
 
             var request = new
             {
@@ -43,7 +43,7 @@ namespace Dallanix
             InvokeResponse invokeResponse = client.Invoke(invokeRequest);
 
 
-            StreamReader streamReader = new StreamReader(invokeResponse.Payload);
+            using StreamReader streamReader = new StreamReader(invokeResponse.Payload);
 
 
             JsonReader jsonReader = new JsonTextReader(streamReader);
@@ -65,7 +65,7 @@ namespace Dallanix
             // Profile building uses a different credential pair from subscription reads.
             string awsAccessKeyId = ConfigurationManager.GetAppSetting("AwsAccessKeyIdSetProfileRedisProd");
             string awsSecretAccessKey = ConfigurationManager.GetAppSetting("AwsSecretAccessKeySetProfileRedisProd");
-            AmazonLambdaClient client = new AmazonLambdaClient(awsAccessKeyId, awsSecretAccessKey, RegionEndpoint.APSoutheast1);
+            using AmazonLambdaClient client = new AmazonLambdaClient(awsAccessKeyId, awsSecretAccessKey, RegionEndpoint.APSoutheast1);
 
             var request = new
             {
@@ -83,7 +83,7 @@ namespace Dallanix
 
             InvokeResponse invokeResponse = client.Invoke(invokeRequest);
 
-            StreamReader streamReader = new StreamReader(invokeResponse.Payload);
+            using StreamReader streamReader = new StreamReader(invokeResponse.Payload);
 
             JsonReader jsonReader = new JsonTextReader(streamReader);
 
@@ -103,7 +103,7 @@ namespace Dallanix
         {
             string awsAccessKeyId = ConfigurationManager.GetAppSetting("AwsAccessKeyIdSetProfileRedisProd");
             string awsSecretAccessKey = ConfigurationManager.GetAppSetting("AwsSecretAccessKeySetProfileRedisProd");
-            AmazonLambdaClient client = new AmazonLambdaClient(awsAccessKeyId, awsSecretAccessKey, RegionEndpoint.APSoutheast1);
+            using AmazonLambdaClient client = new AmazonLambdaClient(awsAccessKeyId, awsSecretAccessKey, RegionEndpoint.APSoutheast1);
 
             var request = new
             {
@@ -121,7 +121,7 @@ namespace Dallanix
 
             InvokeResponse invokeResponse = client.Invoke(invokeRequest);
 
-            StreamReader streamReader = new StreamReader(invokeResponse.Payload);
+            using StreamReader streamReader = new StreamReader(invokeResponse.Payload);
 
             JsonReader jsonReader = new JsonTextReader(streamReader);
 

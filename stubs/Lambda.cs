@@ -16,7 +16,7 @@ namespace Amazon.Lambda
         RequestResponse
     }
 
-    public class AmazonLambdaClient
+    public class AmazonLambdaClient : IDisposable
     {
         public AmazonLambdaClient(string awsAccessKeyId, string awsSecretAccessKey, RegionEndpoint region)
         {
@@ -33,6 +33,11 @@ namespace Amazon.Lambda
             var document = Path.Combine(folder, request.FunctionName, id + ".json");
             var json = File.Exists(document) ? File.ReadAllText(document) : "null";
             return new InvokeResponse { Payload = new MemoryStream(Encoding.UTF8.GetBytes(json)) };
+        }
+
+        // The stand-in holds no connection, so there is nothing to release.
+        public void Dispose()
+        {
         }
     }
 }
