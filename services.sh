@@ -11,10 +11,14 @@ if ! command -v redis-server >/dev/null; then
 fi
 
 # PostgreSQL: the cluster that comes with the machine image.
-# The machine may be starting it already, so wait until it answers.
+# The machine may be starting it already, or stopping one that an earlier step started, so wait
+# until it answers and start it again whenever it is down.
 read -r version cluster port < <(pg_lsclusters --no-header | awk 'NR==1 {print $1, $2, $3}')
-pg_ctlcluster "$version" "$cluster" status >/dev/null 2>&1 || pg_ctlcluster "$version" "$cluster" start
-for _ in $(seq 120); do pg_isready -q -p "$port" && break; sleep 0.5; done
+for _ in $(seq 120); do
+    pg_isready -q -p "$port" && break
+    pg_ctlcluster "$version" "$cluster" status >/dev/null 2>&1 || pg_ctlcluster "$version" "$cluster" start || true
+    sleep 0.5
+done
 pg_isready -p "$port" || { tail -n 20 "/var/log/postgresql/postgresql-$version-$cluster.log"; exit 1; }
 as_postgres() { runuser -u postgres -- psql -qtA -c "$1"; }
 [ "$(as_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'backend'")" = 1 ] ||
