@@ -14,7 +14,6 @@ using System.Linq;
 using System.Security.Claims;
 using Microsoft.Owin.Security;
 using Microsoft.AspNet.Identity;
-using static Dallanix.CompanyService;
 using CompanySubscription = Dallanix.Data.CompanySubscription;
 using Logger = Microsoft.Practices.EnterpriseLibrary.Logging.Logger;
 
