@@ -519,10 +519,8 @@ namespace Dallanix
                         // PackageList stores configuration as text.
                         subscription.PackageList.Configuration = JsonConvert.SerializeObject(plan.Configuration);
                         subscription.UpgradePackage = productSub.UpgradePackage == null ? new UpgradePackage() : productSub.UpgradePackage;
-                        var _quantity = productSub.Quantity;
-                        subscription.Quantity = _quantity;
-                        var _periodType = productSub.PeriodType;
-                        subscription.PeriodType = (PeriodType)_periodType;
+                        subscription.Quantity = productSub.Quantity;
+                        subscription.PeriodType = (PeriodType)productSub.PeriodType;
 
                         subscription.PackageLevel = plan != null ? (PackageLevel)plan.Level : 0;
                         subscription.CarryDays = productSub.CarryDays;
@@ -570,10 +568,8 @@ namespace Dallanix
             subscription.PackageList.DisplayNameEN = plan.NameEN;
             subscription.PackageList.DisplayNameTH = plan.NameTH;
             subscription.PackageList.Configuration = JsonConvert.SerializeObject(plan.Configuration);
-            var _productSubQuantity = productSub.Quantity;
-            subscription.Quantity = _productSubQuantity;
-            var _periodType = productSub.PeriodType;
-            subscription.PeriodType = (PeriodType)_periodType;
+            subscription.Quantity = productSub.Quantity;
+            subscription.PeriodType = (PeriodType)productSub.PeriodType;
             subscription.PackageLevel = plan != null ? (PackageLevel)plan.Level : 0;
             return subscription;
         }
