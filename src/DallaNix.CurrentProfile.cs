@@ -855,8 +855,8 @@ namespace Dallanix
                 }
             }
 
-            var _ModulePermissionConnectt = Enum.GetNames(typeof(ModulePermissionConnect));
-            foreach (var permission in _ModulePermissionConnectt)
+            var _ModulePermissionConnects = Enum.GetNames(typeof(ModulePermissionConnect));
+            foreach (var permission in _ModulePermissionConnects)
             {
                 var _ModulePermissionConnect = (ModulePermissionConnect)Enum.Parse(typeof(ModulePermissionConnect), permission);
 
