@@ -130,7 +130,7 @@ namespace Dallanix
 
 
             // The log lookup may return null; both chat restore ids then become empty strings.
-            var UserLog = _userLogHandler.FindUser(_user.Id);
+            var userLog = _userLogHandler.FindUser(_user.Id);
             return new UserProfile
             {
                 Id = _user.Id,
@@ -157,8 +157,8 @@ namespace Dallanix
                 IsReadOnly = _user.IsReadOnly,
                 CompanyList = _company.ToArray(),
                 IsConfirm = _user.EmailConfirmed,
-                FreshChatRestoreId = UserLog != null ? UserLog.FreshChatRestoreId : string.Empty,
-                AdvanceFreshChatRestoreId = UserLog != null ? UserLog.AdvanceFreshChatRestoreId : string.Empty,
+                FreshChatRestoreId = userLog != null ? userLog.FreshChatRestoreId : string.Empty,
+                AdvanceFreshChatRestoreId = userLog != null ? userLog.AdvanceFreshChatRestoreId : string.Empty,
             };
         }
 
