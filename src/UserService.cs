@@ -85,7 +85,7 @@ namespace Dallanix
                     Company_RolePermission = companyItem.Role.Permission,
                     Company_CreatedOn = companyItem.Createdon,
                     SignupDone = companyItem.Company.IsRegistered,
-                    isUse = companyDefault != null ? (companyDefault.CompanyId == companyItem.CompanyId ? true : false) : false,
+                    isUse = companyDefault != null && companyDefault.CompanyId == companyItem.CompanyId,
                     isOwner = companyItem.IsOwner,
                     UserSetting = GetUserSetting(companyItem.CompanyId, _user.Id),
                     Guid = companyItem.Guid,
